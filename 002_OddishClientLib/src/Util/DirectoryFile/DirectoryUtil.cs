@@ -1,0 +1,79 @@
+using System.IO;
+
+namespace OddishClientLib.Util.DirectoryFile
+{
+    public class DirectoryUtil
+    {
+        /// <summary>
+        /// Copies recursively and overwrites files. Paths must use backslashes, and destination
+        /// must have no trailing backslash. Any exception silently stops the copy, possibly leaving
+        /// it partial.
+        /// </summary>
+        public static void CopyDirectory(string source, string destination)
+        {
+            try
+            {
+                if (Directory.Exists(source))
+                {
+                    if (!Directory.Exists(destination))
+                    {
+                        Directory.CreateDirectory(destination);
+                    }
+                    string[] files = Directory.GetFiles(source);
+                    foreach (var t in files)
+                        File.Copy(t, destination + t.Substring(t.LastIndexOf('\\')), true);
+                    string[] dirs = Directory.GetDirectories(source);
+                    foreach (var t in dirs)
+                        CopyDirectory(t, destination + t.Substring(t.LastIndexOf('\\')));
+                }
+            }
+            catch (System.Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Exceptions propagate here and destination must already exist. Each subfolder is deleted
+        /// before copying, so stale files inside it vanish, while top-level files are only
+        /// overwritten.
+        /// </summary>
+        public static void CopyContentToDirectory(string source, string destination)
+        {
+            string[] files = Directory.GetFiles(source);
+            foreach (var t in files)
+                File.Copy(t, destination + t.Substring(t.LastIndexOf('\\')), true);
+            string[] dirs = Directory.GetDirectories(source);
+            foreach (var t in dirs)
+            {
+                DeleteDirectory(destination + t.Substring(t.LastIndexOf('\\')));
+                CopyDirectory(t, destination + t.Substring(t.LastIndexOf('\\')));
+            }
+        }
+
+        /// <summary>
+        /// Deletes files, then subfolders bottom-up, because Directory.Delete without recursion
+        /// needs an empty folder. Errors, such as a read-only file, stop it silently.
+        /// </summary>
+        public static void DeleteDirectory(string dir)
+        {
+            try
+            {
+                if (Directory.Exists(dir))
+                {
+                    foreach (var t in Directory.GetFiles(dir))
+                    {
+                        File.Delete(t);
+                    }
+                    foreach (var t in Directory.GetDirectories(dir))
+                    {
+                        DeleteDirectory(t);
+                    }
+                    Directory.Delete(dir);
+                }
+            }
+            catch
+            {
+            }
+        }
+    }
+}
