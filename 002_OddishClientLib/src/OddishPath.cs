@@ -116,7 +116,7 @@ namespace OddishClientLib
             }
             var protectedPaths = paths
                 .Select(path => path.Replace('/', '\\'))
-                .Select(path => path.TrimStart('\\')) //Combine 메서드가 앞 경로를 무시하지 않도록 선행 역슬래시 제거
+                .Select((path, i) => (0 == i && null == this.dir) ? path : path.TrimStart('\\')) //Combine 메서드가 앞 경로를 무시하지 않도록 선행 역슬래시 제거
                 .ToArray();
             return new OddishPath(new DirectoryInfo(Path.Combine(this.ToString(), Path.Combine(protectedPaths))));
         }

@@ -87,7 +87,7 @@ namespace MoltenCoreDotnet.DataStruct
 
         /// <summary>
         /// Returns the new reference count of value. Re-setting the same instance at the same path
-        /// adds to the count without removing the old reference.
+        /// leaves its count as it is.
         /// </summary>
         public int Set(object value, params object[] keys)
         {
@@ -96,7 +96,9 @@ namespace MoltenCoreDotnet.DataStruct
                 throw new ArgumentNullException("value");
             }
             bool dirty = this.root.Set(out object oldValue, value: value, keys: keys);
-            this.IncrRef(value);
+            if (oldValue != value) {
+                this.IncrRef(value);
+            }
             if (dirty) {
                 this.DecrRef(oldValue);
             }
@@ -291,10 +293,12 @@ namespace MoltenCoreDotnet.DataStruct
             Node n;
             if (! this.innerMap.TryGetValue(keys[0], out n) || null == n) {
                 finalKeyDepth = currentKeyDepth;
+                // The deepest matched node's value is deleted, as KeyChain.Delete counts it.
+                this.DoDeleteValue();
                 return;
             }
             n.Delete(out finalKeyDepth, currentKeyDepth+1, keys.Range(1));
-            // A child is pruned only when it has no children, even if it still holds a value.
+            // A child is pruned only when it has neither children nor a value.
             this.DeleteChildIfEmpty(n, keys[0]);
         }
 
@@ -356,7 +360,7 @@ namespace MoltenCoreDotnet.DataStruct
 
         private void DeleteChildIfEmpty(Node childNode, object keyOfChildNode)
         {
-            if (childNode.innerMap.Count == 0) {
+            if (childNode.innerMap.Count == 0 && null == childNode.Value) {
                 this.innerMap.Remove(keyOfChildNode);
             }
         }
@@ -397,7 +401,7 @@ namespace MoltenCoreDotnet.DataStruct
         }
 
         /// <summary>
-        /// ChangeType is not shown for an ISet argument.
+        /// The values are cast to T by SetExtension.ChangeType.
         /// </summary>
         public ISet<T> GetPrefixValues(params object[] keys)
         {

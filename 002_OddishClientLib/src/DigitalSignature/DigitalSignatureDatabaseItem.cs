@@ -1,6 +1,4 @@
-using MoltenCoreDotnet.Database;
 
-using MoltenCoreDotnet.Db;
 
 using System;
 

@@ -45,7 +45,7 @@ namespace OddishClientLib.DigitalSignature
             BaseName = Path.GetFileName(FullPath);
             RelativePath = FullPath.Replace(DigitalSignatureManager.CurrentWorkDir, "");
             DownloadFileUrl = DigitalSignatureSignOperate.DOWNLOAD_PREFIX + BaseName;
-            var s = DigitalSignatureManager.CurrentWorkDir.Split(new[] {'\\'});
+            var s = DigitalSignatureManager.CurrentWorkDir.Split(new[] {Path.DirectorySeparatorChar});
             CacheFullPath = DigitalSignatureManager.CurrentCacheDir + "\\" + s[s.Length - 1] + RelativePath;
             CreateCacheFolder();
         }

@@ -9,7 +9,7 @@ namespace OddishClientLib.DigitalSignature
     {
         private static string AUTH_TOKEN = "<AUTH_TOKEN>";
 
-        private static string WEB_SITE = "http://signing-service.example";
+        private static string WEB_SITE = Environment.GetEnvironmentVariable("ODDISH_SIGN_SITE") ?? "http://signing-service.example";
 
         private static string API_URL = WEB_SITE + ":8089/api";
 
@@ -21,7 +21,7 @@ namespace OddishClientLib.DigitalSignature
 
         private static int IntervalOfCheckSignStatusSeconds = 8;
 
-        public static string DOWNLOAD_PREFIX = "http://203.0.113.10:8091/signed/";
+        public static string DOWNLOAD_PREFIX = Environment.GetEnvironmentVariable("ODDISH_SIGN_DOWNLOAD_PREFIX") ?? "http://203.0.113.10:8091/signed/";
 
         /// <summary>
         /// 获取临时文件名称

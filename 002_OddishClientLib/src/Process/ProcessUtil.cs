@@ -6,7 +6,6 @@ using System.Linq;
 
 
 
-using MoltenCoreDotnet.Wmi;
 
 
 

@@ -11,6 +11,14 @@ namespace OddishClientLib.Database.Sqlcipher
         [DllImportAttribute(DLL_NAME, EntryPoint = "sqlite3_open", CallingConvention = CallingConvention.Cdecl)]
         public static extern ResultCode Open([In, MarshalAs(UnmanagedType.LPStr)]string filename, out IntPtr db);
 
+        [DllImportAttribute(DLL_NAME, EntryPoint = "sqlite3_key", CallingConvention = CallingConvention.Cdecl)]
+        static extern ResultCode Key(IntPtr db, byte[] key, Int32 keyLength);
+        public static ResultCode Key(IntPtr db, string key)
+        {
+            var keyBytes = System.Text.Encoding.UTF8.GetBytes(key);
+            return Key(db, keyBytes, keyBytes.Length);
+        }
+
         [DllImportAttribute(DLL_NAME, EntryPoint = "sqlite3_close", CallingConvention = CallingConvention.Cdecl)]
         public static extern ResultCode Close(IntPtr db);
 

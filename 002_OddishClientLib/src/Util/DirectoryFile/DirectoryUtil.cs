@@ -5,8 +5,8 @@ namespace OddishClientLib.Util.DirectoryFile
     public class DirectoryUtil
     {
         /// <summary>
-        /// Copies recursively and overwrites files. Paths must use backslashes, and destination
-        /// must have no trailing backslash. Any exception silently stops the copy, possibly leaving
+        /// Copies recursively and overwrites files. Destination must have no trailing separator.
+        /// Any exception silently stops the copy, possibly leaving
         /// it partial.
         /// </summary>
         public static void CopyDirectory(string source, string destination)
@@ -21,10 +21,10 @@ namespace OddishClientLib.Util.DirectoryFile
                     }
                     string[] files = Directory.GetFiles(source);
                     foreach (var t in files)
-                        File.Copy(t, destination + t.Substring(t.LastIndexOf('\\')), true);
+                        File.Copy(t, destination + t.Substring(t.LastIndexOf(Path.DirectorySeparatorChar)), true);
                     string[] dirs = Directory.GetDirectories(source);
                     foreach (var t in dirs)
-                        CopyDirectory(t, destination + t.Substring(t.LastIndexOf('\\')));
+                        CopyDirectory(t, destination + t.Substring(t.LastIndexOf(Path.DirectorySeparatorChar)));
                 }
             }
             catch (System.Exception)
@@ -41,12 +41,12 @@ namespace OddishClientLib.Util.DirectoryFile
         {
             string[] files = Directory.GetFiles(source);
             foreach (var t in files)
-                File.Copy(t, destination + t.Substring(t.LastIndexOf('\\')), true);
+                File.Copy(t, destination + t.Substring(t.LastIndexOf(Path.DirectorySeparatorChar)), true);
             string[] dirs = Directory.GetDirectories(source);
             foreach (var t in dirs)
             {
-                DeleteDirectory(destination + t.Substring(t.LastIndexOf('\\')));
-                CopyDirectory(t, destination + t.Substring(t.LastIndexOf('\\')));
+                DeleteDirectory(destination + t.Substring(t.LastIndexOf(Path.DirectorySeparatorChar)));
+                CopyDirectory(t, destination + t.Substring(t.LastIndexOf(Path.DirectorySeparatorChar)));
             }
         }
 
