@@ -6,6 +6,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -22,10 +23,24 @@ namespace SigningService
 
         public static void Main(string[] args)
         {
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:8089/api/");
-            listener.Prefixes.Add("http://127.0.0.1:8091/signed/");
-            listener.Start();
+            HttpListener listener;
+            // Shortly after another run on these ports, binding them can fail for a while.
+            for (var tries = 1; ; tries++)
+            {
+                listener = new HttpListener();
+                listener.Prefixes.Add("http://127.0.0.1:8089/api/");
+                listener.Prefixes.Add("http://127.0.0.1:8091/signed/");
+                try
+                {
+                    listener.Start();
+                    break;
+                }
+                catch (SocketException e) when (tries < 90)
+                {
+                    Console.WriteLine("[SigningService.Info] waiting for the ports: {0}", e.Message);
+                    Thread.Sleep(1000);
+                }
+            }
             Console.WriteLine("[SigningService.Info] listening on http://127.0.0.1:8089/api/ and http://127.0.0.1:8091/signed/");
             while (true)
             {

@@ -34,7 +34,7 @@ namespace MoltenCoreDotnet.NamedPipeWrapper
 
         /// <summary>
         /// A failure to create or connect a pipe instance is reported through Error and ends
-        /// listening.
+        /// listening; Mono aborts the thread at exit, which is no error.
         /// </summary>
         private void ListenSync()
         {
@@ -49,7 +49,7 @@ namespace MoltenCoreDotnet.NamedPipeWrapper
                     this.ClientConnected?.Invoke(connection);
                     connection.Open();
                 }
-            } catch (Exception e) {
+            } catch (Exception e) when (!(e is ThreadAbortException)) {
                 this.Error?.Invoke(e);
             }
         }
