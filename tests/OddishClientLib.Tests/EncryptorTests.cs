@@ -68,6 +68,15 @@ namespace OddishClientLib.Tests
         }
 
         [Fact]
+        public void DatabaseDirsLieBesideTheExeAndInLocalAppData()
+        {
+            Assert.Equal(Path.Combine(OddishPath.ExeDir().Parent().ToString(), "OddishDB"), Dir.CurWorkDBDir.ToString());
+            Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zenvalor", "Oddish", "database"),
+                Dir.LocalAppDataDBDir.ToString());
+            Assert.Equal(new[] { Dir.CurWorkDBDir, Dir.LocalAppDataDBDir }, Dir.All);
+        }
+
+        [Fact]
         public void RejectsAWrongPasswordAndRemovingASqlcipherPassword()
         {
             var file = CreateDatabaseWithRows();
