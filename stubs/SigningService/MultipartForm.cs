@@ -1,3 +1,4 @@
+// Part of the stand-in for the code-signing service: reads the uploads that DigitalSignatureHttp sends.
 using System;
 using System.Collections.Generic;
 using System.IO;
