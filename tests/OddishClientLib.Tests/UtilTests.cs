@@ -142,5 +142,16 @@ namespace OddishClientLib.Tests
                 Assert.Equal(Color.Red.ToArgb(), loaded.GetPixel(5, 5).ToArgb());
             }
         }
+
+        [Fact]
+        public void MessageBoxCloseIconIsBuiltIn()
+        {
+            var assembly = typeof(OddishPath).Assembly;
+            using (var reader = new System.Resources.ResourceReader(assembly.GetManifestResourceStream("OddishClientLib.g.resources"))) {
+                var parts = reader.Cast<System.Collections.DictionaryEntry>().ToDictionary(e => (string)e.Key, e => new StreamReader((Stream)e.Value).ReadToEnd());
+                Assert.True(parts.ContainsKey("src/ui/close.png"));
+                Assert.Contains("component/src/Ui/close.png", parts["src/ui/messageboxwindow.baml"]);
+            }
+        }
     }
 }

@@ -6,12 +6,11 @@ namespace MoltenCoreDotnet.Json
     public static class StreamExtension
     {
         /// <summary>
-        /// Reads the whole stream as UTF-8 JSON and disposes it.
+        /// Reads one JSON value from the stream, then disposes the stream.
         /// </summary>
         public static T ReadAsJson<T>(this Stream stream)
         {
-            using (var reader = new JsonTextReader(new StreamReader(stream)))
-            {
+            using (var reader = new JsonTextReader(new StreamReader(stream))) {
                 return JsonSerializer.CreateDefault().Deserialize<T>(reader);
             }
         }
