@@ -26,7 +26,7 @@ namespace OddishClientLib . DigitalSignature
             return singatureResult;
         }
 
-        public static void UploadFile(string url, ulong taskId, string filePath, string authCode, string authToken)
+        public static bool UploadFile(string url, ulong taskId, string filePath, string authCode, string authToken)
         {
             var req = new WebClient();
 
@@ -42,7 +42,7 @@ namespace OddishClientLib . DigitalSignature
             nvc["task_id"] = $"{taskId}";
 
             // action target url, params dict, file param name, content type
-            HttpUploadFile(url, filePath, "file", "file/exe", nvc);
+            return HttpUploadFile(url, filePath, "file", "file/exe", nvc) != null;
         }
 
 
@@ -63,7 +63,7 @@ namespace OddishClientLib . DigitalSignature
         /// <param name="paramName">param name in POST method</param>
         /// <param name="contentType">content type in POST method</param>
         /// <param name="nvc">name value params</param>
-        /// <returns>result msg string</returns>
+        /// <returns>result msg string, or null when the upload failed</returns>
         private static string HttpUploadFile(string url, string file, string paramName, string contentType, System.Collections.Specialized.NameValueCollection nvc)
         {
             LogToFile.Print(string.Format("Uploading {0} to {1}", file, url));
@@ -76,7 +76,7 @@ namespace OddishClientLib . DigitalSignature
             request.KeepAlive = true;
             request.Credentials = System.Net.CredentialCache.DefaultCredentials;
 
-            var requestStream = request.GetRequestStream();
+            using var requestStream = request.GetRequestStream();
 
             string formdataTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
             foreach (string key in nvc.Keys)
@@ -93,7 +93,7 @@ namespace OddishClientLib . DigitalSignature
             byte[] headerbytes = System.Text.Encoding.UTF8.GetBytes(header);
             requestStream.Write(headerbytes, 0, headerbytes.Length);
 
-            var fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
+            using var fileStream = new FileStream(file, FileMode.Open, FileAccess.Read);
             var buffer = new byte[4096];
             int bytesRead = 0;
             while ((bytesRead = fileStream.Read(buffer, 0, buffer.Length)) != 0)
@@ -109,9 +109,11 @@ namespace OddishClientLib . DigitalSignature
             WebResponse resp = null;
             try
             {
-                resp = request.GetResponse();
-                var reader2 = new StreamReader(resp.GetResponseStream());
-                return reader2.ReadToEnd();
+                using (resp = request.GetResponse())
+                using (var reader2 = new StreamReader(resp.GetResponseStream()))
+                {
+                    return reader2.ReadToEnd();
+                }
             }
             catch (Exception ex)
             {
@@ -126,7 +128,7 @@ namespace OddishClientLib . DigitalSignature
             {
                 request = null;
             }
-            return "";
+            return null;
         }
     }
 }

@@ -14,9 +14,8 @@ namespace OddishClientLib
                 return;
             }
 
-            // The file goes in the current working directory. "hh" is a 12-hour clock, so runs
-            // twelve hours apart can share a name and append.
-            streamWriter = File.AppendText("packer-" + DateTime.Now.ToString("yyyy_MM_dd_hh_mm_ss") + ".log.txt");
+            // The file goes in the current working directory.
+            streamWriter = File.AppendText("packer-" + DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss") + ".log.txt");
             // Each line reaches disk immediately, with no explicit flush.
             streamWriter.AutoFlush = true;
         }

@@ -62,6 +62,8 @@ namespace MoltenCoreDotnet.Tests
             var router = new Router();
             router.Register("users/_all", MethodEnum.Get, (c, request) => new Message(Error.Zero(), "all"));
             router.Register("users/[0-9]+", MethodEnum.Get, (c, request) => new Message(Error.Zero(), Util.GetEntityIdFromApi(request.Api)));
+            router.Register("broken", MethodEnum.Get, (c, request) => throw new InvalidOperationException("broken"));
+            router.Register("silent", MethodEnum.Get, (c, request) => null);
             var pipeName = "gengar-test-" + Guid.NewGuid();
             new Server(pipeName, router);
 
@@ -80,6 +82,8 @@ namespace MoltenCoreDotnet.Tests
                 Assert.Equal(MessageTypeEnum.Response, reply.Type);
                 Assert.Equal("42", ask("users/42").Body);
                 Assert.Equal(404, ask("orders/1").Error.Code);
+                Assert.Equal(500, ask("broken").Error.Code);
+                Assert.Equal(500, ask("silent").Error.Code);
             }
         }
 

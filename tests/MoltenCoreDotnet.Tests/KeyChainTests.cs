@@ -74,6 +74,19 @@ namespace MoltenCoreDotnet.Tests
         }
 
         [Fact]
+        public void AValueTypeChainGivesDefaultWhereNoValueIs()
+        {
+            var chain = new KeyChain<int>();
+            chain.Set(7, "a", "b");
+
+            Assert.Equal(0, chain.Get(out int depth, "a"));
+            Assert.Equal(0, chain.Delete(out depth, "x"));
+            Assert.Equal(new[] { 0 }, chain.GetDirectChildrenValues());
+            Assert.Equal(0, chain.GetDirectChildrenMap()["a"]);
+            Assert.Equal(7, chain.Delete(out depth, "a", "b"));
+        }
+
+        [Fact]
         public void RangeAndChangeTypeFollowTheirRules()
         {
             Assert.Equal(new[] { 2, 3 }, new[] { 1, 2, 3 }.Range(1));

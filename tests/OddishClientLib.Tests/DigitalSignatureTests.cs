@@ -14,6 +14,7 @@ namespace OddishClientLib.Tests
     {
         private static readonly byte[] Exe = Encoding.ASCII.GetBytes("MZ exe body");
         private static readonly byte[] Dll = Encoding.ASCII.GetBytes("MZ dll body");
+        private static readonly byte[] UpperExe = Encoding.ASCII.GetBytes("MZ EXE body");
         private static readonly byte[] Text = Encoding.ASCII.GetBytes("MZ but a text file");
         private static readonly byte[] FakeExe = Encoding.ASCII.GetBytes("not a program");
 
@@ -47,6 +48,7 @@ namespace OddishClientLib.Tests
         {
             File.WriteAllBytes(Path.Combine(dir, "app.exe"), Exe);
             File.WriteAllBytes(Path.Combine(dir, "sub", "lib.dll"), Dll);
+            File.WriteAllBytes(Path.Combine(dir, "TOOL.EXE"), UpperExe);
             File.WriteAllBytes(Path.Combine(dir, "readme.txt"), Text);
             File.WriteAllBytes(Path.Combine(dir, "fake.exe"), FakeExe);
         }
@@ -73,6 +75,7 @@ namespace OddishClientLib.Tests
 
             AssertSigned(Exe, Path.Combine(work, "app.exe"));
             AssertSigned(Dll, Path.Combine(work, "sub", "lib.dll"));
+            AssertSigned(UpperExe, Path.Combine(work, "TOOL.EXE"));
             Assert.Equal(Text, File.ReadAllBytes(Path.Combine(work, "readme.txt")));
             Assert.Equal(FakeExe, File.ReadAllBytes(Path.Combine(work, "fake.exe")));
             var signedExe = File.ReadAllBytes(Path.Combine(work, "app.exe"));
@@ -87,6 +90,14 @@ namespace OddishClientLib.Tests
 
             Assert.Equal(uploads, SigningService.Program.SignedFiles.Count);
             Assert.Equal(signedExe, File.ReadAllBytes(Path.Combine(work, "app.exe")));
+            AssertSigned(Dll, Path.Combine(work, "sub", "lib.dll"));
+
+            // A signed copy gone from the cache is signed again, though the database still lists it.
+            File.Delete(Path.Combine(root, "__SignedCache", "build", "app.exe"));
+            WriteUnsignedFiles(work);
+            Assert.True(DigitalSignatureManager.SignForDirectorySync(work));
+            Assert.Equal(uploads + 1, SigningService.Program.SignedFiles.Count);
+            AssertSigned(Exe, Path.Combine(work, "app.exe"));
             AssertSigned(Dll, Path.Combine(work, "sub", "lib.dll"));
         }
     }

@@ -106,12 +106,10 @@ namespace OddishClientLib.Tests
         [Fact]
         public void PostMultiFormGivesAFileOrAJsonBody()
         {
-            // PostMultiForm leaves each file open, so every call sends a file of its own.
-            Func<Tuple<string, OddishPath>[]> files = () => {
-                var upload = new OddishPath(Path.Combine(TestDir.Create(), "photo.png"));
-                File.WriteAllText(upload.ToString(), "png bytes");
-                return new[] { Tuple.Create("file", upload) };
-            };
+            // Every call sends the same file, which each call must have closed.
+            var upload = new OddishPath(Path.Combine(TestDir.Create(), "photo.png"));
+            File.WriteAllText(upload.ToString(), "png bytes");
+            Func<Tuple<string, OddishPath>[]> files = () => new[] { Tuple.Create("file", upload) };
             using (var server = StartRestServer()) {
                 var service = new ItemService();
                 var values = new[] { Tuple.Create("title", "holiday") };

@@ -22,9 +22,14 @@ namespace OddishClientLib.Tests
         [Fact]
         public void OptionsBuiltAreReadBack()
         {
-            var args = new OptionBuilder().Add("env", "staging").Add("port", "8080").ToString()
-                .Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            // A started program gets the arguments as the system splits the command line; printf shows them.
+            var commandLine = new OptionBuilder().Add("env", "staging").Add("dir", "/tmp/my builds").Add("port", "8080").ToString();
+            var printf = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("printf", "%s|" + commandLine) {
+                UseShellExecute = false, RedirectStandardOutput = true });
+            var args = printf.StandardOutput.ReadToEnd().Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+            printf.WaitForExit();
             Assert.Equal("staging", OptionParser.GetOptionValue(args, "env"));
+            Assert.Equal("/tmp/my builds", OptionParser.GetOptionValue(args, "dir"));
             Assert.Equal("8080", OptionParser.GetOptionValue(args, "port"));
             Assert.Equal("", OptionParser.GetOptionValue(args, "missing"));
             Assert.Equal("b", OptionParser.GetOptionValue(new[] { "a", "b" }, "a"));
@@ -64,6 +69,9 @@ namespace OddishClientLib.Tests
         public void RsaEncryptsAndDecryptsBothWays()
         {
             var keys = RSA.GenerateRSAKeys();
+            var generated = new System.Security.Cryptography.RSACryptoServiceProvider();
+            generated.FromXmlString(keys.Item1);
+            Assert.Equal(2048, generated.KeySize);
             var toPrivate = RSA.EncryptByPublicKey(keys.Item2, "hello 세계");
             Assert.Equal("hello 세계", RSA.DecryptByPrivateKey(keys.Item1, toPrivate));
             var toPublic = RSA.EncryptByPrivateKey(keys.Item1, "signed");
@@ -120,6 +128,10 @@ namespace OddishClientLib.Tests
 
             DirectoryUtil.DeleteDirectory(destination);
             Assert.False(Directory.Exists(destination));
+
+            using (new FileStream(Path.Combine(source, "sub", "deep", "leaf.txt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) {
+                Assert.Throws<IOException>(() => DirectoryUtil.CopyDirectory(source, destination));
+            }
         }
 
         [Fact]

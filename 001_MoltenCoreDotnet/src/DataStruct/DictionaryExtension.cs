@@ -39,7 +39,7 @@ namespace MoltenCoreDotnet.DataStruct
                 }
                 // Converted keys that collide overwrite each other, so the result can hold fewer
                 // entries than the source.
-                target[(TTargetKey)k] = (TTargetValue)v;
+                target[(TTargetKey)k] = null == v ? default(TTargetValue) : (TTargetValue)v;
             }
             return target;
         }

@@ -393,11 +393,11 @@ namespace MoltenCoreDotnet.DataStruct
         }
 
         /// <summary>
-        /// The cast throws when T is a value type and the path holds no value.
+        /// Gives default(T) when the path holds no value.
         /// </summary>
         public T Get(out int effectiveKeyDepth, params object[] keys)
         {
-            return (T)this.inner.Get(out effectiveKeyDepth, keys);
+            return this.inner.Get(out effectiveKeyDepth, keys) is T value ? value : default(T);
         }
 
         /// <summary>
@@ -421,7 +421,7 @@ namespace MoltenCoreDotnet.DataStruct
             }
             var l = new List<T>();
             foreach (var val in values) {
-                l.Add((T)val);
+                l.Add(val is T value ? value : default(T));
             }
             return l;
         }
@@ -441,7 +441,7 @@ namespace MoltenCoreDotnet.DataStruct
 
         public T Delete(out int effectiveKeyDepth, params object[] keys)
         {
-            return (T)this.inner.Delete(out effectiveKeyDepth, keys);
+            return this.inner.Delete(out effectiveKeyDepth, keys) is T value ? value : default(T);
         }
 
         public void DeletePrefix(params object[] keys)

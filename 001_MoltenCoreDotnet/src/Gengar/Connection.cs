@@ -121,7 +121,16 @@ namespace MoltenCoreDotnet.Gengar
             }
             else
             {
-                response = handler(this, request);
+                // A handler that throws or gives no reply is answered with error 500, so the
+                // peer's callback still fires.
+                try
+                {
+                    response = handler(this, request) ?? new Message(new Error(500, "No reply from the handler"), "");
+                }
+                catch (Exception e)
+                {
+                    response.Error = new Error(500, e.Message);
+                }
             }
 
             // These fields are set after the handler returns, so the peer can match the reply by
@@ -153,6 +162,7 @@ namespace MoltenCoreDotnet.Gengar
 
         private void SendRequest(string api, MethodEnum method, string body, BodyHandler bodyHandler, ErrorHandler errorHandler)
         {
+            string messageId = null;
             try {
                 if (!namedPipeConnection.IsConnected)
                 {
@@ -164,7 +174,7 @@ namespace MoltenCoreDotnet.Gengar
                     return;
                 }
                 
-                string messageId = GetIncrementMessageId();
+                messageId = GetIncrementMessageId();
                 Message request = new Message(messageId, MessageTypeEnum.Request, api, method, null, body);
                 // The callback is registered before the push so that a fast reply can find it. If
                 // the Id is already taken, nothing is sent and neither callback is called.
@@ -182,6 +192,10 @@ namespace MoltenCoreDotnet.Gengar
             {
                 string errorMsg = string.Format("Connection [{0}] send error, [{1}]", namedPipeConnection.Id, e.Message);
                 Console.WriteLine("[Gengar.Connection.Error] [{0}]", errorMsg);
+                // The callback was registered for a request that never left, so it is dropped.
+                if (null != messageId) {
+                    responseHandlerMap.TryRemove(messageId, out ResponseHandler _);
+                }
                 errorHandler?.Invoke(new Error(600, errorMsg));
             }
         }

@@ -41,7 +41,10 @@ namespace MoltenCoreDotnet.Gengar
         {
             var connection = new Connection(namedPipeConnection, router);
             connectionManager.AddConnection(connection);
-            ConnectionConnected?.Invoke(connection);
+            // A connection that an early message has already added was announced then, not again.
+            if (connection == connectionManager.GetConnection(connection.Id)) {
+                ConnectionConnected?.Invoke(connection);
+            }
         }
 
         /// <summary>

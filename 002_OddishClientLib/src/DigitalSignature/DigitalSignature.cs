@@ -80,7 +80,7 @@ namespace OddishClientLib.DigitalSignature
 
             for (int i = 0; i < FilterExtensions.Length; i++)
             {
-                if (FilterExtensions[i].Equals(Path.GetExtension(filePath)))
+                if (FilterExtensions[i].Equals(Path.GetExtension(filePath), StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
@@ -114,8 +114,8 @@ namespace OddishClientLib.DigitalSignature
                 LogToFile.Print("md5FromDb = null ! there is no md5 in database ! ");
             }
 
-            // If the file has not been signed
-            if ((md5FromDatabase == null) ||(false == Util.Md5.Md5Compare(md5FromDatabase, md5FromFile)))
+            // If the file has not been signed, or its signed copy is gone from the cache
+            if ((md5FromDatabase == null) ||(false == Util.Md5.Md5Compare(md5FromDatabase, md5FromFile)) || !File.Exists(info.CacheFullPath))
             {
                 var times = DigitalSignatureConst.TIMES_TO_TRY_WHEN_FAIL;
 

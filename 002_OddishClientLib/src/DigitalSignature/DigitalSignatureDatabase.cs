@@ -56,7 +56,7 @@ namespace OddishClientLib.DigitalSignature
 
         private static void UpdateToFile()
         {
-            using (var file = new FileStream(GetDbFilePath(), FileMode.OpenOrCreate)) {
+            using (var file = new FileStream(GetDbFilePath(), FileMode.Create)) {
                 var xmlSerializer = new XmlSerializer(typeof (SerializableDictionary<string, DigitalSignatureDatabaseItem>));
                 try {
                     xmlSerializer.Serialize(file, dicForFiles);

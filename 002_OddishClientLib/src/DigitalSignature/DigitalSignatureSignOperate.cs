@@ -73,9 +73,13 @@ namespace OddishClientLib.DigitalSignature
             File.Copy(fileInfo.FullPath, tempUploadFilePath, true);
 
             // 上传文件
-            DigitalSignatureHttp.UploadFile(TASK_API_URL, fileInfo.SignTaskId, tempUploadFilePath, AUTH_CODE, AUTH_TOKEN);
+            var isUploaded = DigitalSignatureHttp.UploadFile(TASK_API_URL, fileInfo.SignTaskId, tempUploadFilePath, AUTH_CODE, AUTH_TOKEN);
             // 删除临时文件
             File.Delete(tempUploadFilePath);
+            if (!isUploaded)
+            {
+                return false;
+            }
             // 查询签名状态
             ConsumeTimeSec = 0;
             do

@@ -420,9 +420,26 @@ namespace OddishClientLib.Http
 
                 {
 
-                    // A 2xx body is parsed as T; a parse failure here throws out of Subscribe
-                    // instead of reaching OnError.
-                    var retObj = JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(bodyData));
+                    // A 2xx body is parsed as T; a body that is not JSON gives error 600.
+                    T retObj;
+
+                    try
+
+                    {
+
+                        retObj = JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(bodyData));
+
+                    }
+
+                    catch (Newtonsoft.Json.JsonException ex)
+
+                    {
+
+                        subscriber.OnError(new HttpException(600, ex.Message));
+
+                        return () => { };
+
+                    }
 
                     subscriber.OnNext(retObj);
 
@@ -527,7 +544,8 @@ namespace OddishClientLib.Http
 
             {
 
-                var form = new MultipartFormDataContent();
+                // Disposing the form closes the file streams added to it.
+                using var form = new MultipartFormDataContent();
 
 
 
@@ -545,8 +563,7 @@ namespace OddishClientLib.Http
 
                 {
 
-                    // The file streams are not disposed here.
-                    var fileStream = new FileStream(fileContent.Item2.ToString(), FileMode.Open);
+                    var fileStream = new FileStream(fileContent.Item2.ToString(), FileMode.Open, FileAccess.Read);
 
                     form.Add(new StreamContent(fileStream), fileContent.Item1, fileContent.Item2.Filename());
 
@@ -572,7 +589,7 @@ namespace OddishClientLib.Http
 
                 // ResponseHeadersRead returns as soon as headers arrive; FileResponse reads the
                 // body afterwards.
-                var response = await SingleClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
+                using var response = await SingleClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
 
                 return await HandleFileResponseError(response);
 

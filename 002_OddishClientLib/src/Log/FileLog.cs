@@ -113,9 +113,7 @@ namespace OddishClientLib.Log
 
                 var absPath = new OddishPath(BaseDirEnum.ExeDir, filename).ToString();
 
-                // OpenOrCreate keeps existing bytes and writes from offset 0, so a shorter log
-                // leaves the old tail in place.
-                file = File.Open(absPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                file = File.Open(absPath, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
 
                 fileWriter = new StreamWriter(file);
 
@@ -131,7 +129,7 @@ namespace OddishClientLib.Log
 
 
         /// <summary>
-        /// Console.Out still points at the closed writer afterwards.
+        /// Console.Out goes back to the standard output afterwards.
         /// </summary>
         public void Close()
 
@@ -146,6 +144,8 @@ namespace OddishClientLib.Log
             if (fileWriter != null)
 
             {
+
+                Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
 
                 fileWriter.Close();
 

@@ -12,7 +12,7 @@ namespace OddishClientLib.Option
 
     /// <summary>
     /// Builds a command line as " name=value" pairs in the order they were added, matching the
-    /// format OptionParser reads.
+    /// format OptionParser reads; a value holding spaces is written as name="value".
     /// </summary>
     public class OptionBuilder
 
@@ -44,8 +44,9 @@ namespace OddishClientLib.Option
 
             {
 
-                // Values are not quoted, so a value holding spaces splits into separate arguments.
-                builder.AppendFormat(" {0}={1}", arg.Item1, arg.Item2);
+                // A value holding spaces is quoted, so it stays one argument.
+                var isQuoted = null != arg.Item2 && arg.Item2.IndexOfAny(new[] { ' ', '\t' }) >= 0;
+                builder.AppendFormat(isQuoted ? " {0}=\"{1}\"" : " {0}={1}", arg.Item1, arg.Item2);
 
             }
 

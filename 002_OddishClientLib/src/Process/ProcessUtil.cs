@@ -164,15 +164,30 @@ namespace OddishClientLib.Process
 
                     {
 
-                        // MainModule can throw for processes this one cannot inspect, and that
-                        // throw ends the whole search with false.
-                        string executablePath = new OddishPath(process.MainModule.FileName, BaseDirEnum.NoBaseDir).ToString();
+                        // MainModule can throw for processes this one cannot inspect; those are skipped.
+                        string executablePath;
+
+                        try
+
+                        {
+
+                            executablePath = new OddishPath(process.MainModule.FileName, BaseDirEnum.NoBaseDir).ToString();
+
+                        }
+
+                        catch (Exception)
+
+                        {
+
+                            continue;
+
+                        }
 
                         foreach (var exePath in exePaths)
 
                         {
 
-                            if (executablePath == exePath.ToString())
+                            if (string.Equals(executablePath, exePath.ToString(), StringComparison.OrdinalIgnoreCase))
 
                             {
 

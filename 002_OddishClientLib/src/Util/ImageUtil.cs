@@ -28,12 +28,14 @@ namespace OddishClientLib.Util
                 RectangleF r = new RectangleF((center.X - radius), (center.Y - radius), radius * 2, radius * 2);
                 g.SmoothingMode = SmoothingMode.AntiAlias;
 
-                GraphicsPath gp = new GraphicsPath();
-                gp.AddEllipse(r);
+                using (GraphicsPath gp = new GraphicsPath())
+                {
+                    gp.AddEllipse(r);
 
-                g.SetClip(gp);
-                g.DrawImage(srcImage, 0, 0);
-                return dstImage;
+                    g.SetClip(gp);
+                    g.DrawImage(srcImage, 0, 0);
+                    return dstImage;
+                }
             }
         }
 
@@ -52,11 +54,11 @@ namespace OddishClientLib.Util
         */
         public static Image GetImageFromUrl(String imageUrl)
         {
-            // The whole image is downloaded into memory before decoding, blocking the caller.
-            WebClient webClient = new WebClient();
-            using (var stream = new MemoryStream(webClient.DownloadData(imageUrl)))
+            // The whole image is downloaded into memory before decoding, blocking the caller. The
+            // image reads its stream for its whole lifetime, so the stream is left open.
+            using (WebClient webClient = new WebClient())
             {
-                return Image.FromStream(stream);
+                return Image.FromStream(new MemoryStream(webClient.DownloadData(imageUrl)));
             };
         }
     }

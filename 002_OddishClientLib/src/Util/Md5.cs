@@ -34,12 +34,13 @@ namespace OddishClientLib.Util
         {
             try
             {
-                FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
-                MD5CryptoServiceProvider md5Hasher = new MD5CryptoServiceProvider();
-                byte[] result = md5Hasher.ComputeHash(fs);
-                fs.Close();
+                using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                {
+                    MD5CryptoServiceProvider md5Hasher = new MD5CryptoServiceProvider();
+                    byte[] result = md5Hasher.ComputeHash(fs);
 
-                return new Md5Result(result);
+                    return new Md5Result(result);
+                }
             }
             catch
             {

@@ -13,7 +13,7 @@ namespace OddishClientLib.Util
         /// <returns>Item1: PrivateKey, Item2: PublicKey</returns>
         public static Tuple<string, string> GenerateRSAKeys()
         {
-            var csp = new RSACryptoServiceProvider();
+            var csp = new RSACryptoServiceProvider(2048);
             var publicKey = csp.ToXmlString(false);
             var privateKey = csp.ToXmlString(true);
 
@@ -28,7 +28,7 @@ namespace OddishClientLib.Util
             var csp = new RSACryptoServiceProvider();
             csp.FromXmlString(xmlPublicKey);
             // false selects PKCS#1 v1.5 padding, which limits input to the key size minus 11
-            // bytes. A 1024-bit key gives 117 UTF-8 bytes.
+            // bytes. A 2048-bit key gives 245 UTF-8 bytes.
             return Convert.ToBase64String(csp.Encrypt(Encoding.UTF8.GetBytes(plainText), false));
         }
 

@@ -9,7 +9,7 @@ namespace OddishClientLib.Database.Sqlcipher
         public const string DLL_NAME = "sqlcipher.dll";
 
         [DllImportAttribute(DLL_NAME, EntryPoint = "sqlite3_open", CallingConvention = CallingConvention.Cdecl)]
-        public static extern ResultCode Open([In, MarshalAs(UnmanagedType.LPStr)]string filename, out IntPtr db);
+        public static extern ResultCode Open([In, MarshalAs(UnmanagedType.LPUTF8Str)]string filename, out IntPtr db);
 
         [DllImportAttribute(DLL_NAME, EntryPoint = "sqlite3_key", CallingConvention = CallingConvention.Cdecl)]
         static extern ResultCode Key(IntPtr db, byte[] key, Int32 keyLength);
@@ -23,7 +23,7 @@ namespace OddishClientLib.Database.Sqlcipher
         public static extern ResultCode Close(IntPtr db);
 
         [DllImportAttribute(DLL_NAME, EntryPoint = "sqlite3_prepare_v2", CallingConvention = CallingConvention.Cdecl)]
-        static extern ResultCode Prepare2(IntPtr db, [In, MarshalAs(UnmanagedType.LPStr)]string sql, Int32 numBytes, out IntPtr stmt, IntPtr pzTail);
+        static extern ResultCode Prepare2(IntPtr db, [In, MarshalAs(UnmanagedType.LPUTF8Str)]string sql, Int32 numBytes, out IntPtr stmt, IntPtr pzTail);
         public static ResultCode Prepare2(IntPtr db, string query, out IntPtr stmt)
         {
             return Prepare2(db, query, System.Text.Encoding.UTF8.GetByteCount(query), out stmt, IntPtr.Zero);
@@ -46,7 +46,7 @@ namespace OddishClientLib.Database.Sqlcipher
         }
 
         [DllImportAttribute(DLL_NAME, EntryPoint = "sqlite3_bind_parameter_index", CallingConvention = CallingConvention.Cdecl)]
-        public static extern Int32 BindParameterIndex(IntPtr stmt, [In, MarshalAs(UnmanagedType.LPStr)]string name);
+        public static extern Int32 BindParameterIndex(IntPtr stmt, [In, MarshalAs(UnmanagedType.LPUTF8Str)]string name);
 
         [DllImportAttribute(DLL_NAME, EntryPoint = "sqlite3_bind_null", CallingConvention = CallingConvention.Cdecl)]
         public static extern ResultCode BindNull(IntPtr stmt, Int32 index);

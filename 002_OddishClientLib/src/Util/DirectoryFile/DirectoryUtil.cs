@@ -6,8 +6,8 @@ namespace OddishClientLib.Util.DirectoryFile
     {
         /// <summary>
         /// Copies recursively and overwrites files. Destination must have no trailing separator.
-        /// Any exception silently stops the copy, possibly leaving
-        /// it partial.
+        /// Any exception stops the copy and is thrown to the caller, as the copy may be
+        /// partial.
         /// </summary>
         public static void CopyDirectory(string source, string destination)
         {
@@ -29,6 +29,7 @@ namespace OddishClientLib.Util.DirectoryFile
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 
