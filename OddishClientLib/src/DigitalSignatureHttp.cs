@@ -1,15 +1,15 @@
-using System ;
-using System . Collections . Generic ;
-using System . IO ;
-using System . Linq ;
-using System . Net ;
-using System . Net . Http ;
-using System . Text ;
-using System . Threading . Tasks ;
-using Newtonsoft . Json ;
-using OddishClientLib . DigitalSignature . Entity ;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using OddishClientLib.DigitalSignature.Entity;
 
-namespace OddishClientLib . DigitalSignature
+namespace OddishClientLib.DigitalSignature
 {
     class DigitalSignatureHttp
     {
@@ -21,15 +21,11 @@ namespace OddishClientLib . DigitalSignature
 
             var json = httpClient.GetStringAsync(fullUrl).Result;
 
-            var singatureResult = JsonConvert.DeserializeObject<SignatureResult>(json);
-
-            return singatureResult;
+            return JsonConvert.DeserializeObject<SignatureResult>(json);
         }
 
         public static bool UploadFile(string url, ulong taskId, string filePath, string authCode, string authToken)
         {
-            var req = new WebClient();
-
             var nvc = new System.Collections.Specialized.NameValueCollection();
 
             // auth code
@@ -110,9 +106,9 @@ namespace OddishClientLib . DigitalSignature
             try
             {
                 using (resp = request.GetResponse())
-                using (var reader2 = new StreamReader(resp.GetResponseStream()))
+                using (var reader = new StreamReader(resp.GetResponseStream()))
                 {
-                    return reader2.ReadToEnd();
+                    return reader.ReadToEnd();
                 }
             }
             catch (Exception ex)
