@@ -142,12 +142,12 @@ namespace OddishClientLib.Database
         {
             try
             {
-                using (var conn2 = new System.Data.SQLite.SQLiteConnection(
+                using (var conn = new System.Data.SQLite.SQLiteConnection(
                     string.Format("Data Source={0};Version=3;", file.ToString())))
                 {
-                    conn2.SetPassword(password);
-                    conn2.Open();
-                    using (var command = conn2.CreateCommand())
+                    conn.SetPassword(password);
+                    conn.Open();
+                    using (var command = conn.CreateCommand())
                     {
                         command.CommandText = @"PRAGMA user_version;";
                         command.ExecuteNonQuery();
@@ -175,12 +175,12 @@ namespace OddishClientLib.Database
 
         void RemoveSystemDataSqlitePassword()
         {
-            using (var conn2 = new System.Data.SQLite.SQLiteConnection(
+            using (var conn = new System.Data.SQLite.SQLiteConnection(
                 string.Format("Data Source={0};Version=3;", file.ToString())))
             {
-                conn2.SetPassword(password);
-                conn2.Open();
-                conn2.ChangePassword(string.Empty);
+                conn.SetPassword(password);
+                conn.Open();
+                conn.ChangePassword(string.Empty);
 
             }
         }
@@ -192,11 +192,11 @@ namespace OddishClientLib.Database
 
         void AddSystemDataSqlitePassword()
         {
-            using (var conn2 = new System.Data.SQLite.SQLiteConnection(
+            using (var conn = new System.Data.SQLite.SQLiteConnection(
                 string.Format("Data Source={0};Version=3;", file.ToString())))
             {
-                conn2.Open();
-                conn2.ChangePassword(password);
+                conn.Open();
+                conn.ChangePassword(password);
             }
         }
 

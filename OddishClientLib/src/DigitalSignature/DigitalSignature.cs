@@ -95,9 +95,9 @@ namespace OddishClientLib.DigitalSignature
                 LogToFile.Print("Ignore File : {0}", filePath);
                 return DigitalSignatureFileHandlerResultEnum.IGNORE;
             }
-            var rltFilePath = filePath.Contains(baseDir) ? filePath.Substring(baseDir.Length) : filePath;
+            var relativeFilePath = filePath.Contains(baseDir) ? filePath.Substring(baseDir.Length) : filePath;
 
-            var md5FromDatabase = DigitalSignatureDatabase.GetMd5ByFilePath(rltFilePath);
+            var md5FromDatabase = DigitalSignatureDatabase.GetMd5ByFilePath(relativeFilePath);
 
             var md5FromFile = Util.Md5.CalculateFile(filePath).AsBytes();
 
@@ -137,7 +137,7 @@ namespace OddishClientLib.DigitalSignature
 
                 CountOfResignFiles++;
                 info.md5 = md5FromFile;
-                DigitalSignatureDatabase.UpdateMd5ByFilePath(rltFilePath, info.md5);
+                DigitalSignatureDatabase.UpdateMd5ByFilePath(relativeFilePath, info.md5);
             }
 
             DigitalSignatureSignOperate.CopyFromCacheToWorkDir(info);

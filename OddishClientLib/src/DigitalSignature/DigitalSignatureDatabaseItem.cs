@@ -35,11 +35,11 @@ namespace OddishClientLib.DigitalSignature
 
 
 
-        public DigitalSignatureDatabaseItem(byte[] _md5)
+        public DigitalSignatureDatabaseItem(byte[] md5)
 
         {
 
-            Md5 = _md5;
+            Md5 = md5;
 
         }
 

@@ -85,7 +85,7 @@ namespace OddishClientLib.DigitalSignature
             do
             {
                 var result = DigitalSignatureHttp.QueryTaskResult(TASK_STATUS_API_URL, fileInfo.SignTaskId, AUTH_CODE);
-                if (result.Stauts == 0)
+                if (result.Status == 0)
                 {
                     String tempDownloadFilePath = GetTempDownloadFilePath(fileInfo);
                     String cacheFullPath = fileInfo.CacheFullPath;
@@ -99,7 +99,7 @@ namespace OddishClientLib.DigitalSignature
                     System.Threading.Thread.Sleep(IntervalOfCheckSignStatusSeconds*1000);
                     ConsumeTimeSec += IntervalOfCheckSignStatusSeconds;
                     Console.WriteLine("[Signature.Info] querying file [{0}] signature status, task id = [{1}], status = [{2}], msg =[{3}], consume time [{4}] second",
-                        fileInfo.RelativePath, fileInfo.SignTaskId, result.Stauts, result.Message, ConsumeTimeSec);
+                        fileInfo.RelativePath, fileInfo.SignTaskId, result.Status, result.Message, ConsumeTimeSec);
                 }
             } while (ConsumeTimeSec < DigitalSignatureConst.TIMEOUT_SINGLE_SIGN_SEC);
 

@@ -24,7 +24,7 @@ namespace OddishClientLib.Http
         /// <summary>
         /// Only this exact prefix is recognised; a quoted or differently spaced filename gives "".
         /// </summary>
-        public const string ContentDispositioAttachmentPrefix = "attachment; filename=";
+        public const string ContentDispositionAttachmentPrefix = "attachment; filename=";
 
 
 
@@ -113,11 +113,11 @@ namespace OddishClientLib.Http
 
         {
 
-            if (contentDisposition.StartsWith(ContentDispositioAttachmentPrefix))
+            if (contentDisposition.StartsWith(ContentDispositionAttachmentPrefix))
 
             {
 
-                return contentDisposition.Substring(ContentDispositioAttachmentPrefix.Length);
+                return contentDisposition.Substring(ContentDispositionAttachmentPrefix.Length);
 
             }
 

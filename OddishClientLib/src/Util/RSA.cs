@@ -67,12 +67,12 @@ namespace OddishClientLib.Util
             csp.FromXmlString(xmlPublicKey);
 
             // Only the public parameters are exported, so the public-key XML alone is enough here.
-            AsymmetricKeyParameter keyPair = DotNetUtilities.GetRsaPublicKey(csp.ExportParameters(false));
+            AsymmetricKeyParameter publicKey = DotNetUtilities.GetRsaPublicKey(csp.ExportParameters(false));
 
             var cipher = CipherUtilities.GetCipher("RSA/ECB/PKCS1Padding");
-            cipher.Init(false, keyPair);
-            byte[] something = Convert.FromBase64String(cipherText);
-            byte[] data = cipher.DoFinal(something);
+            cipher.Init(false, publicKey);
+            byte[] cipherBytes = Convert.FromBase64String(cipherText);
+            byte[] data = cipher.DoFinal(cipherBytes);
 
             return Encoding.UTF8.GetString(data);
         }

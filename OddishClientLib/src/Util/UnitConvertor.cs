@@ -7,11 +7,11 @@ namespace OddishClientLib.Util
     public static class UnitConvertor
     {
         /// <summary>
-        /// Despite the names, this maps device pixels (unitX, unitY) to device-independent units
-        /// (pixelX, pixelY). At 150% scaling, 300 gives 200. Before the visual is shown, a
-        /// temporary HwndSource supplies the scale.
+        /// Maps device pixels (pixelX, pixelY) to device-independent units (unitX, unitY). At 150%
+        /// scaling, 300 gives 200. Before the visual is shown, a temporary HwndSource supplies the
+        /// scale.
         /// </summary>
-        public static void ConvertPixelToDeviceIndependentUnits(Visual visual, double unitX, double unitY, out double pixelX, out double pixelY)
+        public static void ConvertPixelToDeviceIndependentUnits(Visual visual, double pixelX, double pixelY, out double unitX, out double unitY)
         {
             PresentationSource source = PresentationSource.FromVisual(visual);
             Matrix matrix;
@@ -25,8 +25,8 @@ namespace OddishClientLib.Util
                     matrix = hwndSource.CompositionTarget.TransformFromDevice;
             }
 
-            pixelX = matrix.M11 * unitX;
-            pixelY = matrix.M22 * unitY;
+            unitX = matrix.M11 * pixelX;
+            unitY = matrix.M22 * pixelY;
         }
     }
 }

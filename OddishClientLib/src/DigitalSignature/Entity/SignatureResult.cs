@@ -5,7 +5,7 @@ namespace OddishClientLib.DigitalSignature.Entity
     public class SignatureResult
     {
         [JsonProperty(PropertyName = "status")]
-        public int Stauts { get; set; }
+        public int Status { get; set; }
         [JsonProperty(PropertyName = "msg")]
         public string Message { get; set; }
         [JsonProperty(PropertyName = "md5")]
