@@ -405,7 +405,7 @@ namespace OddishClientLib.Http
                     Console.WriteLine("[NetworkService.Error] DoRequest error [{0}]", ex.Message);
 
                     // Any transport or hook failure is reported as code 600, whatever the cause.
-                    subscriber.OnError(new HttpException(600, ex.Message));
+                    subscriber.OnError(new HttpException(RestApiCode.CannotConnection, ex.Message));
 
                     // OnCompleted after OnError has no effect on Rx subscribers.
                     subscriber.OnCompleted();
@@ -435,7 +435,7 @@ namespace OddishClientLib.Http
 
                     {
 
-                        subscriber.OnError(new HttpException(600, ex.Message));
+                        subscriber.OnError(new HttpException(RestApiCode.CannotConnection, ex.Message));
 
                         return () => { };
 
