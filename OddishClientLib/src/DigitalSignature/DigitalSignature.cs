@@ -60,7 +60,6 @@ namespace OddishClientLib.DigitalSignature
                     Console.WriteLine("*****");
                     return false;
                 }
-                continue;
             }
             foreach (var curDir in Directory.GetDirectories(dir))
             {
@@ -72,7 +71,6 @@ namespace OddishClientLib.DigitalSignature
 
         private static bool CheckFileExtensionValidate(string filePath)
         {
-            var ext = Path.GetExtension(filePath);
             if (filePath == null)
             {
                 return false;

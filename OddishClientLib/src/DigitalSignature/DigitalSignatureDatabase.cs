@@ -31,8 +31,7 @@ namespace OddishClientLib.DigitalSignature
         {
             UpdateFromFile();
 
-            var itemFromDb = new DigitalSignatureDatabaseItem();
-            return dicForFiles.TryGetValue(filePath, out itemFromDb) ? itemFromDb.Md5 : null;
+            return dicForFiles.TryGetValue(filePath, out var itemFromDb) ? itemFromDb.Md5 : null;
         }
 
 

@@ -59,7 +59,7 @@ namespace OddishClientLib.Util
             using (WebClient webClient = new WebClient())
             {
                 return Image.FromStream(new MemoryStream(webClient.DownloadData(imageUrl)));
-            };
+            }
         }
     }
 }
